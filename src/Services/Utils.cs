@@ -1,0 +1,159 @@
+using Microsoft.Win32;
+using System;
+using System.IO;
+using System.Net.Http;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.RegularExpressions;
+
+namespace Installer.Services
+{
+    public static class Utils
+    {
+        private static string EnvMode;
+
+        private static RegistryKey RegeditKey(string keyPath, Boolean writable = false, Boolean forceCreate = false)
+        {
+            var View64Or32 = (Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32);
+
+            RegistryKey LM = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, View64Or32);
+            RegistryKey atualizacao = LM.OpenSubKey(keyPath, writable);
+
+            if (atualizacao == null && forceCreate)
+            {
+                LM.CreateSubKey(keyPath);
+                atualizacao = LM.OpenSubKey(keyPath, writable);
+            }
+
+            return atualizacao;
+        }
+
+        private static string GetEnvMode()
+        {
+            if (!string.IsNullOrEmpty(EnvMode))
+                return EnvMode;
+
+            EnvMode = Environment.GetEnvironmentVariable("INSTALLER_ENV");
+
+            if (string.IsNullOrWhiteSpace(EnvMode))
+                EnvMode = "PRODUCAO";
+
+            return EnvMode;
+        }
+
+        public static object GetRegeditValue(string keyPath, string keyName)
+        {
+            var key = RegeditKey(keyPath, forceCreate: true);
+            return key?.GetValue(keyName);
+        }
+
+        public static void SetRegeditValue(string keyPath, string keyName, string value)
+        {
+            using (var key = RegeditKey(keyPath, writable: true, forceCreate: true))
+            {
+                key?.SetValue(keyName, value);
+            }
+        }
+
+        public static string RemoveSpecialCharacters(string text)
+        {
+            if (string.IsNullOrEmpty(text))
+                return string.Empty;
+
+            return Regex.Replace(text, "[^0-9a-zA-Z]+", "");
+        }
+
+        public static Boolean IsEnvStaging()
+        {
+            return GetEnvMode() == "STAGING";
+        }
+
+        public static Boolean IsEnvQA()
+        {
+            return GetEnvMode() == "DEV";
+        }
+
+        public static string GetMSInstallerUrl()
+        {
+            if (IsEnvStaging())
+                return @"https://installer-service-updatecenter-homolog.vendor.example";
+            else if (IsEnvQA())
+                return @"https://installer-service-updatecenter-qa.vendor.example";
+
+            return @"https://installer-service-updatecenter.vendor.example";
+        }
+
+        public static string GetBackupServerUrl()
+        {
+            if (IsEnvStaging() || IsEnvQA())
+                return @"https://backup-server-staging.vendor.example";
+
+            return @"https://backup-server.vendor.example";
+        }
+
+        public static string GetPostgresUrl()
+        {
+            if (IsEnvStaging() || IsEnvQA())
+                return @"https://s3.us-east-1.amazonaws.com/update-center-drive.vendor.example/00-installer/HML";
+
+            return @"https://s3.amazonaws.com/update-center-drive.vendor.example/00-installer";
+        }
+
+        public static string GetAmazonS3Url()
+        {
+            if (IsEnvStaging() || IsEnvQA())
+                return @"https://s3.us-east-1.amazonaws.com/update-center-drive.vendor.example/00-installer/HML/settings.json";
+
+            return @"https://s3.amazonaws.com/update-center-drive.vendor.example/00-installer/settings.json";
+        }
+
+        public static bool VersionIsGreater(string versionBigger, string versionSmaller)
+        {
+            var versionSmall = new Version(versionSmaller);
+            var versionBig = new Version(versionBigger);
+            var versionCompare = versionBig.CompareTo(versionSmall);
+
+            if (versionCompare > 0)
+                return true;
+
+            return false;
+        }
+
+        public static Boolean IsEnvMelleviaCloud()
+        {
+            var updaterCloud = GetRegeditValue(@"SOFTWARE\Mellevia\Updater", "updaterCloud") as string;
+            return !String.IsNullOrEmpty(updaterCloud);
+        }
+
+        public static String SetTempFile(String fullPath)
+        {
+            return fullPath + ".tmp";
+        }
+
+        public static String RemoveTempFile(String fullPath)
+        {
+            string original = fullPath.Replace(".tmp", "");
+            File.Move(fullPath, original);
+            return original;
+        }
+
+        public static String CalcularMD5(String fileName)
+        {
+
+            using (var stream = File.OpenRead(fileName))
+            {
+                MD5 md5 = new MD5CryptoServiceProvider();
+                byte[] hash = md5.ComputeHash(stream);
+
+                StringBuilder builder = new StringBuilder();
+
+                for (int i = 0; i < hash.Length; i++)
+                {
+                    builder.Append(hash[i].ToString("X2"));
+                }
+
+                return builder.ToString().ToLowerInvariant();
+            }
+        }
+    }
+}
