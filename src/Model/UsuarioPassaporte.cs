@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net.Http;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace Installer.Model
 {
@@ -46,6 +48,39 @@ namespace Installer.Model
                     a.inadimplenteCrm = assinante.inadimplenteCrm;
                     u.assinantes.Add(a);
                 }
+            }
+            return u;
+        }
+
+        private static UsuarioPassaporte DeserializarUsuarioComJObject(string json)
+        {
+            // Reads each field by name and converts it as it can, so a reply the dynamic parser
+            // refuses still gives the user; the subscriber rule is the same.
+            JObject obj = JObject.Parse(json);
+            var u = new UsuarioPassaporte
+            {
+                idUsuario = obj.Value<int?>("idUsuario") ?? 0,
+                chaveUsuario = Guid.TryParse(obj["chaveUsuario"]?.ToString(), out Guid chave) ? chave : Guid.Empty,
+                nomeUsuario = obj["nomeUsuario"]?.ToString(),
+                avatar = obj["avatar"]?.ToString(),
+                emailUsuario = obj["emailUsuario"]?.ToString()
+            };
+            u.assinantes = new List<Assinante>();
+            foreach (JObject assinante in (obj["assinantes"] as JArray ?? new JArray()).OfType<JObject>())
+            {
+                var idExterno = assinante["idExterno"];
+                if (idExterno == null || idExterno.Type == JTokenType.Null || idExterno.ToString() == "900000")
+                    continue;
+
+                u.assinantes.Add(new Assinante
+                {
+                    id = assinante.Value<int?>("id") ?? 0,
+                    nome = assinante["nome"]?.ToString(),
+                    idExterno = idExterno.Value<int>(),
+                    identificacao = assinante["identificacao"]?.ToString(),
+                    administradorPassaporte = assinante.Value<bool?>("administradorPassaporte") ?? false,
+                    inadimplenteCrm = assinante.Value<bool?>("inadimplenteCrm") ?? false
+                });
             }
             return u;
         }

@@ -116,7 +116,7 @@ namespace Installer.Services
 
         public async Task<String> DownloadDefaultDatabase(DatabaseStatusHandler onStatus)
         {
-            var url = "https://downloads.vendor.example/Diamond/BasePadrao/InstaladorBase.exe";
+            var url = Utils.GetServerUrl("https://downloads.vendor.example/Diamond/BasePadrao/InstaladorBase.exe");
             var fileName = "InstaladorBasePostreSQL.exe";
             var fullPath = DownloadPath + "\\" + fileName;
             await Requests.SimpleDownload(url, fullPath, "Base Padrão", onStatus);

@@ -26,9 +26,9 @@ namespace Installer.Services
                 settings = JsonConvert.DeserializeObject<SettingsDto>(result);
             }
 
-            catch (HttpRequestException e)
+            catch (WebException e)
             {
-                var webException = e.InnerException as WebException;
+                var webException = e;
                 var status = (HttpWebResponse)webException.Response;
 
                 if (status?.StatusCode == HttpStatusCode.ProxyAuthenticationRequired)

@@ -76,35 +76,55 @@ namespace Installer.Services
         public static string GetMSInstallerUrl()
         {
             if (IsEnvStaging())
-                return @"https://installer-service-updatecenter-homolog.vendor.example";
+                return GetServerUrl(@"https://installer-service-updatecenter-homolog.vendor.example");
             else if (IsEnvQA())
-                return @"https://installer-service-updatecenter-qa.vendor.example";
+                return GetServerUrl(@"https://installer-service-updatecenter-qa.vendor.example");
 
-            return @"https://installer-service-updatecenter.vendor.example";
+            return GetServerUrl(@"https://installer-service-updatecenter.vendor.example");
         }
 
         public static string GetBackupServerUrl()
         {
             if (IsEnvStaging() || IsEnvQA())
-                return @"https://backup-server-staging.vendor.example";
+                return GetServerUrl(@"https://backup-server-staging.vendor.example");
 
-            return @"https://backup-server.vendor.example";
+            return GetServerUrl(@"https://backup-server.vendor.example");
         }
 
         public static string GetPostgresUrl()
         {
             if (IsEnvStaging() || IsEnvQA())
-                return @"https://s3.us-east-1.amazonaws.com/update-center-drive.vendor.example/00-installer/HML";
+                return GetServerUrl(@"https://s3.us-east-1.amazonaws.com/update-center-drive.vendor.example/00-installer/HML");
 
-            return @"https://s3.amazonaws.com/update-center-drive.vendor.example/00-installer";
+            return GetServerUrl(@"https://s3.amazonaws.com/update-center-drive.vendor.example/00-installer");
         }
 
         public static string GetAmazonS3Url()
         {
             if (IsEnvStaging() || IsEnvQA())
-                return @"https://s3.us-east-1.amazonaws.com/update-center-drive.vendor.example/00-installer/HML/settings.json";
+                return GetServerUrl(@"https://s3.us-east-1.amazonaws.com/update-center-drive.vendor.example/00-installer/HML/settings.json");
 
-            return @"https://s3.amazonaws.com/update-center-drive.vendor.example/00-installer/settings.json";
+            return GetServerUrl(@"https://s3.amazonaws.com/update-center-drive.vendor.example/00-installer/settings.json");
+        }
+
+        public static string GetPassaporteUrl()
+        {
+            return GetServerUrl(@"https://passaporte.vendor.example");
+        }
+
+        /// <summary>
+        /// With INSTALLER_SERVER set (such as http://127.0.0.1:5080), a vendor address keeps its
+        /// path and takes that scheme, host and port; unset, the address stays as written.
+        /// </summary>
+        public static string GetServerUrl(string url)
+        {
+            var server = Environment.GetEnvironmentVariable("INSTALLER_SERVER");
+            if (string.IsNullOrWhiteSpace(server))
+                return url;
+
+            var target = new Uri(server);
+            var builder = new UriBuilder(url) { Scheme = target.Scheme, Host = target.Host, Port = target.Port };
+            return builder.Uri.ToString().TrimEnd('/');
         }
 
         public static bool VersionIsGreater(string versionBigger, string versionSmaller)

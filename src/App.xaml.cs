@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace Installer
+{
+    public partial class App : Application
+    {
+    }
+}

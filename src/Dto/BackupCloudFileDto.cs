@@ -1,0 +1,7 @@
+namespace Installer.Dto
+{
+    public class BackupCloudFileDto
+    {
+        public string key { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Installer.Dto
+{
+    public class BackupStatus
+    {
+        public string version { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Installer.Dto
+{
+    public class BackupStatusPlanDto
+    {
+        public bool active { get; set; }
+    }
+}

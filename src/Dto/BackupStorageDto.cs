@@ -1,0 +1,7 @@
+namespace Installer.Dto
+{
+    public class BackupStorageDto
+    {
+        public long size { get; set; }
+    }
+}

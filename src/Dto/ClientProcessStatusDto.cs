@@ -1,0 +1,7 @@
+namespace Installer.Dto
+{
+    public class ClientProcessStatusDto
+    {
+        public bool running { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Installer.Dto
+{
+    public class SocketProgressDto
+    {
+        public int percent { get; set; }
+        public string fail { get; set; }
+    }
+}

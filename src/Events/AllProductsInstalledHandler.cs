@@ -1,0 +1,4 @@
+namespace Installer.Events
+{
+    public delegate void AllProductsInstalledHandler();
+}

@@ -1,0 +1,6 @@
+using Installer.Model;
+
+namespace Installer.Events
+{
+    public delegate void ProdutoStatusHandler(Produto produto, STATUS status, string descricao = null);
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Installer.Exceptions
+{
+    public class APIComunicationException : Exception
+    {
+        public APIComunicationException(string message) : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Installer.Exceptions
+{
+    public class APIProxyRequiredException : Exception
+    {
+        public APIProxyRequiredException(string message) : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Installer.Exceptions
+{
+    public class BackupServiceComunicationException : Exception
+    {
+        public BackupServiceComunicationException(string message) : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Installer.Exceptions
+{
+    public class ClientInvalidException : Exception
+    {
+        public ClientInvalidException(string message) : base(message)
+        {
+        }
+    }
+}

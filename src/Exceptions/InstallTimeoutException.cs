@@ -1,0 +1,11 @@
+using System;
+
+namespace Installer.Exceptions
+{
+    public class InstallTimeoutException : Exception
+    {
+        public InstallTimeoutException() : base("A instalação excedeu o tempo limite.")
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Installer.Exceptions
+{
+    public class ProductChecksumException : Exception
+    {
+        public ProductChecksumException(string message) : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Installer.Model
+{
+    public enum RestoreType
+    {
+        CLOUD,
+        LOCAL
+    }
+}

@@ -1,0 +1,11 @@
+namespace Installer.Model
+{
+    public enum STATUS
+    {
+        AGUARDANDO,
+        BAIXANDO,
+        INSTALANDO,
+        SUCESSO,
+        FALHA
+    }
+}
