@@ -60,10 +60,10 @@ namespace Installer.Model
             var u = new UsuarioPassaporte
             {
                 idUsuario = obj.Value<int?>("idUsuario") ?? 0,
-                chaveUsuario = Guid.TryParse(obj["chaveUsuario"]?.ToString(), out Guid chave) ? chave : Guid.Empty,
-                nomeUsuario = obj["nomeUsuario"]?.ToString(),
+                chaveUsuario = Guid.TryParse((string)obj["chaveUsuario"], out Guid chave) ? chave : Guid.Empty,
+                nomeUsuario = (string)obj["nomeUsuario"],
                 avatar = obj["avatar"]?.ToString(),
-                emailUsuario = obj["emailUsuario"]?.ToString()
+                emailUsuario = (string)obj["emailUsuario"]
             };
             u.assinantes = new List<Assinante>();
             foreach (JObject assinante in (obj["assinantes"] as JArray ?? new JArray()).OfType<JObject>())
@@ -75,9 +75,9 @@ namespace Installer.Model
                 u.assinantes.Add(new Assinante
                 {
                     id = assinante.Value<int?>("id") ?? 0,
-                    nome = assinante["nome"]?.ToString(),
+                    nome = (string)assinante["nome"],
                     idExterno = idExterno.Value<int>(),
-                    identificacao = assinante["identificacao"]?.ToString(),
+                    identificacao = (string)assinante["identificacao"],
                     administradorPassaporte = assinante.Value<bool?>("administradorPassaporte") ?? false,
                     inadimplenteCrm = assinante.Value<bool?>("inadimplenteCrm") ?? false
                 });
