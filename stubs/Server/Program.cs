@@ -169,8 +169,8 @@ async Task Restore(string crm, string backup)
             var name = cloud.key.Split('/').Last();
             for (var percent = 0; percent <= 100; percent += 25)
                 await Send("backup-automatic", $"{(percent == 0 ? "START" : percent == 100 ? "END" : "CONTINUE")};{name};{{\"percent\":{percent}}}");
-            for (long read = cloud.tamanho / 4; read <= cloud.tamanho; read += cloud.tamanho / 4)
-                await Progress((int)(read * 100 / cloud.tamanho));
+            for (var percent = 25; percent <= 100; percent += 25)
+                await Progress(percent);
         }
         else if (File.Exists(backup))
         {
@@ -197,7 +197,7 @@ app.Run();
 
 record Aplicativo(string nome, long id_aplicativo_updc, string id_bimer, string versao, long id_versao);
 record Linha(string linha, List<Aplicativo> produtos);
-record BackupNuvem(string key, long tamanho);
+record BackupNuvem(string key);
 record Cliente(string codigoCRM, string idCrm, string cnpj, string nome, bool inadimplente, long planoNuvem, List<Linha> linhas, List<BackupNuvem> backupsNuvem);
 record DownloadRequest(string crm, List<long> aplicativoIds);
 record LoginRequest(string email, string senha);
