@@ -90,9 +90,9 @@ namespace Installer.Views
             if (!VM.Cliente.HasBackupPlan)
             {
                 /* If the client doesn't have backup services, the Restore Cloud Option must be removed.
-                 * Local Option remain the same UI index.
+                 * Loaded runs again when the screen comes back, and a second removal does nothing.
                  */
-                stackPanelRestoreOpts.Children.RemoveAt(0);
+                stackPanelRestoreOpts.Children.Remove(rdbtnCloud);
 
                 if (VM.Info.RestoresInfo.Count == 1)
                 {
