@@ -27,7 +27,9 @@ namespace Installer.Model
         {
             var regex = @"[0-9]{4}([\-/ \.])[0-9]{2}[\-/ \.][0-9]{2}([\-/ \.])[0-9]{2}([\-/ \.])[0-9]{2}([\-/ \.])[0-9]{2}";
             var digits = Regex.Matches(filename, regex);
-            var parts = digits[0].Value.Split('.');
+            if (digits.Count == 0) return DateTime.MinValue;
+
+            var parts = digits[0].Value.Split('-', '/', ' ', '.');
             
             return new DateTime(int.Parse(parts[0]), int.Parse(parts[1]), int.Parse(parts[2]), int.Parse(parts[3]), int.Parse(parts[4]), int.Parse(parts[5]));
         }

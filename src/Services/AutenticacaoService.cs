@@ -39,7 +39,8 @@ namespace Installer.Services
                 if (response.StatusCode == HttpStatusCode.NotFound)
                     throw new ClientNotFoundException(crm);
 
-                throw new ClientInvalidException(new StreamReader(response.GetResponseStream()).ReadToEnd());
+                using (var reader = new StreamReader(response.GetResponseStream()))
+                    throw new ClientInvalidException(reader.ReadToEnd());
             }
         }
 

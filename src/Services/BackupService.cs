@@ -23,7 +23,8 @@ namespace Installer.Services
         private static NLog.ILogger logger = LoggerService.GetLogger<BackupService>();
 
         private bool forceCloseSocket = false;
-        private static BackupStorageDto storage = null;
+        private readonly CancellationTokenSource restoreCancel = new CancellationTokenSource();
+        private static Dictionary<string, BackupStorageDto> storage = new Dictionary<string, BackupStorageDto>();
 
         private static Dictionary<string, string> DictCRM(string crm)
         {
@@ -47,7 +48,8 @@ namespace Installer.Services
 
                 if ((res != null && res.StatusCode == HttpStatusCode.NotFound)
                    || (res != null && res.StatusCode == HttpStatusCode.BadRequest))
-                    message = new StreamReader(res.GetResponseStream()).ReadToEnd();
+                    using (var reader = new StreamReader(res.GetResponseStream()))
+                        message = reader.ReadToEnd();
                 throw new APIComunicationException(message);
             }
             catch (Exception exec)
@@ -72,7 +74,7 @@ namespace Installer.Services
             {
                 var jsonBody = new BackupConfigDto(dbConnection);
                 var json = JsonConvert.SerializeObject(jsonBody);
-                Classes.Requests.PostAsync("http://127.0.0.1:8768/v1/configs", json, DictCRM(crm));
+                Classes.Requests.PostAsync("http://127.0.0.1:8768/v1/configs", json, DictCRM(crm)).GetAwaiter().GetResult();
             }
             catch (Exception ex)
             {
@@ -92,7 +94,8 @@ namespace Installer.Services
                 var message = "Serviço do Mellevia Backup não está instalado ou não está ativo.";
                 HttpWebResponse res = (HttpWebResponse)ex.Response;
                 if (res != null)
-                    message = new StreamReader(res.GetResponseStream()).ReadToEnd();
+                    using (var reader = new StreamReader(res.GetResponseStream()))
+                        message = reader.ReadToEnd();
                 logger.Error(ex, message);
                 return null;
             }
@@ -115,6 +118,7 @@ namespace Installer.Services
             {
                 logger.Error(ex, "Erro no processo de restauração do Mellevia Backup");
                 forceCloseSocket = true;
+                restoreCancel.Cancel();
                 throw new BackupServiceComunicationException(ex.Message);
             }
         }
@@ -155,7 +159,9 @@ namespace Installer.Services
                 var response = (HttpWebResponse)webEx.Response;
                 if (response != null)
                 {
-                    var resMessage = new StreamReader(response.GetResponseStream()).ReadToEnd();
+                    string resMessage;
+                    using (var reader = new StreamReader(response.GetResponseStream()))
+                        resMessage = reader.ReadToEnd();
                     logger.Error($"Mellevia Backup retornou erro na chamada do restore para o banco {dbConnection.dbname} - {bkpFile}");
                     logger.Error($"{response.StatusCode} - {resMessage}");
                     logger.Error("Tente realizar o restore pela interface padrão do Mellevia Backup");
@@ -263,7 +269,7 @@ namespace Installer.Services
                     WebSocketReceiveResult result;
                     do
                     {
-                        result = await ws.ReceiveAsync(buffer, CancellationToken.None);
+                        result = await ws.ReceiveAsync(buffer, restoreCancel.Token);
                         memoryStream.Write(buffer.Array, buffer.Offset, result.Count);
                     } while (!result.EndOfMessage);
 
@@ -296,7 +302,7 @@ namespace Installer.Services
 
                         if (status == "ERROR" || status == "END" && channelRestoreV2)
                         {
-                            ws.CloseAsync(WebSocketCloseStatus.NormalClosure, null, CancellationToken.None);
+                            await ws.CloseAsync(WebSocketCloseStatus.NormalClosure, null, CancellationToken.None);
                             return status == "END" && !forceCloseSocket;
                         }
                     }
@@ -368,19 +374,20 @@ namespace Installer.Services
 
         public static BackupStorageDto GetPlan(string crm)
         {
-            if (storage != null) return storage;
+            // Only an active plan is kept, so a plan still without size is asked for again.
+            if (storage.TryGetValue(crm, out var plan) && plan?.size > 0) return plan;
 
             try
             {
                 var resp = Classes.Requests.Get($"http://127.0.0.1:8768/v1/storage", null, DictCRM(crm));
-                storage = JsonConvert.DeserializeObject<BackupStorageDto>(resp);
+                plan = storage[crm] = JsonConvert.DeserializeObject<BackupStorageDto>(resp);
             }
             catch (Exception ex)
             {
                 logger.Error(ex, $"Erro ao consular o plano de armazenamento em nuvem do cliente {crm}");
             }
 
-            return storage;
+            return plan;
         }
 
         public static BackupStatusPlanDto GetPlanFromAPI(string crm)

@@ -42,8 +42,8 @@ namespace Installer.Services
         {
             try
             {
-                var fileSizeMegabytes = fileSizeBytes / 1024 / 1024;
-                var downloadTimeSeconds = downloadTimeMs / 1000;
+                var fileSizeMegabytes = fileSizeBytes / 1024.0 / 1024.0;
+                var downloadTimeSeconds = downloadTimeMs / 1000.0;
 
                 var downloadSpeed = (double)fileSizeMegabytes / (double)downloadTimeSeconds;
                 return $"{downloadSpeed:F} MB/s";
@@ -68,7 +68,7 @@ namespace Installer.Services
                     try
                     {
                         // Download
-                        if (File.Exists(fullPath) == false)
+                        if (File.Exists(fullPath) == false || ChecksumIsValid(produto, fullPath) == false)
                         {
                             logger.Info("Iniciado download do aplicativo " + produto.Name);
 

@@ -67,7 +67,7 @@ namespace Installer.Services
 
         public void Install(String fullPath, String args, Boolean useTimeout = true)
         {
-            Process processProduct = Process.Start(fullPath, args);
+            using Process processProduct = Process.Start(fullPath, args);
 
             if (useTimeout)
             {
@@ -83,6 +83,9 @@ namespace Installer.Services
             {
                 throw new InstallTimeoutException();
             }
+
+            if (processProduct.ExitCode != 0)
+                throw new Exception($"O instalador {fullPath} terminou com o código {processProduct.ExitCode}");
         }
     }
 }

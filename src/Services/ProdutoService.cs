@@ -42,7 +42,8 @@ namespace Installer.Services
                     error += String.Format("\n{0}", response.StatusCode);
 
                     if ((Int64)response.StatusCode == 404 || (Int64)response.StatusCode == 400)
-                        error += String.Format(" - {0}", new StreamReader(response.GetResponseStream()).ReadToEnd());
+                        using (var reader = new StreamReader(response.GetResponseStream()))
+                            error += String.Format(" - {0}", reader.ReadToEnd());
                 }
 
                 throw new APIComunicationException(error);
@@ -83,7 +84,8 @@ namespace Installer.Services
                     error += String.Format("\n{0}", response.StatusCode);
 
                     if ((Int64)response.StatusCode == 404 || (Int64)response.StatusCode == 400)
-                        error += String.Format(" - {0}", new StreamReader(response.GetResponseStream()).ReadToEnd());
+                        using (var reader = new StreamReader(response.GetResponseStream()))
+                            error += String.Format(" - {0}", reader.ReadToEnd());
                 }
 
                 throw new APIComunicationException(error);

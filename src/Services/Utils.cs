@@ -21,7 +21,7 @@ namespace Installer.Services
 
             if (atualizacao == null && forceCreate)
             {
-                LM.CreateSubKey(keyPath);
+                LM.CreateSubKey(keyPath)?.Dispose();
                 atualizacao = LM.OpenSubKey(keyPath, writable);
             }
 
@@ -43,8 +43,8 @@ namespace Installer.Services
 
         public static object GetRegeditValue(string keyPath, string keyName)
         {
-            var key = RegeditKey(keyPath, forceCreate: true);
-            return key?.GetValue(keyName);
+            using (var key = RegeditKey(keyPath, forceCreate: true))
+                return key?.GetValue(keyName);
         }
 
         public static void SetRegeditValue(string keyPath, string keyName, string value)
@@ -152,7 +152,7 @@ namespace Installer.Services
 
         public static String RemoveTempFile(String fullPath)
         {
-            string original = fullPath.Replace(".tmp", "");
+            string original = fullPath.Remove(fullPath.LastIndexOf(".tmp"));
             File.Move(fullPath, original);
             return original;
         }

@@ -120,15 +120,15 @@ namespace Installer.Views
 
             //Recuperar a referencia do produto
             dynamic produtoStatus = Status.Produto[produto.Status.ToString()];
-            for (int i = 0; i < grdProgressInstallation.Items.Count; i++)
+            // Status events arrive from service threads, so the rows are read and changed on the
+            // UI thread.
+            Dispatcher.Invoke(() =>
             {
-                string nomeProduto = ((dynamic)grdProgressInstallation.Items[i]).nome;
-
-                if (nomeProduto == produto.Name)
+                for (int i = 0; i < grdProgressInstallation.Items.Count; i++)
                 {
-                    // Status events arrive from service threads, so the row change is made on the
-                    // UI thread.
-                    Dispatcher.Invoke(() =>
+                    string nomeProduto = ((dynamic)grdProgressInstallation.Items[i]).nome;
+
+                    if (nomeProduto == produto.Name)
                     {
                         // Rows are anonymous objects, which are read-only, so the whole row is
                         // replaced. Every row whose name matches is updated.
@@ -140,9 +140,9 @@ namespace Installer.Views
                             descricao = descricao == null ? produtoStatus.descricao : descricao
                         };
                         grdProgressInstallation.Items.Refresh();
-                    });
+                    }
                 }
-            }
+            });
 
             // The event fires only when the finished count equals the total. Restore, when
             // requested, starts from this event after the products.
@@ -476,14 +476,12 @@ namespace Installer.Views
 
                         bool restoreIsDone = await databaseService.Restore(this.crm, restore, this.OnChangeStatusRestore);
 
-                        // hasError is reassigned for each backup, so the final status depends on
-                        // the last backup processed.
-                        hasError = !restoreIsDone;
-
-                        if (hasError)
+                        // A line whose backup and default base both failed keeps the final status
+                        // as FALHA, whatever the later backups do.
+                        if (!restoreIsDone)
                         {
                             bool defaultIsDone = await InstallDefaultBase(restore.LinhaSistema);
-                            hasError = !defaultIsDone;
+                            hasError |= !defaultIsDone;
                         }
                     }
                     catch (BackupRestoreException error)
@@ -498,14 +496,14 @@ namespace Installer.Views
                         );
 
                         bool defaultIsDone = await InstallDefaultBase(restore.LinhaSistema);
-                        hasError = !defaultIsDone;
+                        hasError |= !defaultIsDone;
                     }
                     catch (Exception error)
                     {
                         logger.Error(error, $"Falha ao restaurar o backup do {restore.LinhaSistema} - {restore.Backup}");
 
                         bool defaultIsDone = await InstallDefaultBase(restore.LinhaSistema);
-                        hasError = !defaultIsDone;
+                        hasError |= !defaultIsDone;
 
                         MessageBox.Show(
                             "Não conseguimos restaurar sua base usando o arquivo de backup selecionado.\n\n" +
@@ -547,19 +545,19 @@ namespace Installer.Views
         }
 
         private void ConfirmCredentials() {
-            // The modal is shown at most once, because AwaitConfirCredentials is set before it
-            // opens and is never cleared.
+            // AwaitConfirCredentials keeps a second modal from opening while one is shown; a modal
+            // closed without confirming clears it, so the next check opens it again.
             if (!this.IsNecessaryConfirmCredentials || this.AwaitConfirCredentials) return;
             this.AwaitConfirCredentials = true;
             var modal = new ModalConfirmCredentialsDefaultDatabase();
             modal.ShowDialog();
             this.ConfirCredentialsIsDone = modal.DialogResult.HasValue && modal.DialogResult.Value;
+            this.AwaitConfirCredentials = this.ConfirCredentialsIsDone;
         }
 
         private void CheckFinish() 
         {
-            // Once this becomes true, the watcher loop stops, whether or not the credential check
-            // lets the close button be enabled.
+            // Once this stays true, the watcher loop stops.
             InstalacaoFinalizada = AllProductsInstalled && ConfigDbOK && RestoreDbOK;
 
             if (InstalacaoFinalizada) 
@@ -567,8 +565,9 @@ namespace Installer.Views
                 ConfirmCredentials();
 
                 // When a default base was installed, completion needs the credential modal to have
-                // returned true.
-                if (!IsNecessaryConfirmCredentials || (IsNecessaryConfirmCredentials && ConfirCredentialsIsDone)) {
+                // returned true; until then the watcher goes on and opens it again.
+                InstalacaoFinalizada = !IsNecessaryConfirmCredentials || ConfirCredentialsIsDone;
+                if (InstalacaoFinalizada) {
                     btnFechar.IsEnabled = InstalacaoFinalizada;
                     lblStatusInstalacao.Content = "Instalação concluída!";
                     btnAbrirLogs.Visibility = Visibility.Visible;

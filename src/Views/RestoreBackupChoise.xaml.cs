@@ -7,7 +7,7 @@ namespace Installer.Views
 {
     public partial class RestoreBackupChoise : UserControl
     {
-        private static readonly NLog.ILogger logger = LoggerService.GetLogger<InstallTypeChoiseView>();
+        private static readonly NLog.ILogger logger = LoggerService.GetLogger<RestoreBackupChoise>();
 
         public RestoreBackupChoise()
         {

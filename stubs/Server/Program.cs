@@ -114,6 +114,7 @@ app.MapPost("/v1/configs", async (HttpRequest request) =>
 
 app.MapPost("/v1/restore", (RestoreRequest restore) =>
 {
+    if (Find(restore.crm) == null) return NotFound(restore.crm);
     _ = Task.Run(() => Restore(restore.crm, restore.backup));
     return Results.Text("Restauração iniciada.");
 });

@@ -96,6 +96,8 @@ namespace Installer.Tests
             Assert.Equal("50210.exe /inst /silent", File.ReadAllText(Path.Combine(folder, "setup.log")).Trim());
 
             Assert.Equal(STATUS.FALHA, await Install(LINHAS.PACK, Path.Combine(folder, "nao-existe.exe")));
+            // A setup that ends with an error code has not installed the product.
+            Assert.Equal(STATUS.FALHA, await Install(LINHAS.PACK, "/bin/false"));
         }
 
         private static RestoreInfo RestoreInfo(RestoreType type, string fullPath)
@@ -130,6 +132,16 @@ namespace Installer.Tests
             var error = await Assert.ThrowsAsync<BackupRestoreException>(() =>
                 new DatabaseService().Restore(TestServer.CRM, RestoreInfo(RestoreType.LOCAL, missing), (s, d, p) => { }));
             Assert.Equal("O arquivo de backup nao-existe.backup não foi encontrado.", error.Message);
+        }
+
+        [Fact]
+        public async Task Restore_RefusedByMelleviaBackupEndsWithoutWaitingForTheSocket()
+        {
+            // The local service knows no such customer, so it answers an error and sends nothing.
+            var restore = new DatabaseService().Restore("999999", RestoreInfo(RestoreType.LOCAL, SetupExe), (s, d, p) => { });
+
+            Assert.Same(restore, await Task.WhenAny(restore, Task.Delay(20000)));
+            Assert.False(await restore);
         }
 
         [Fact]

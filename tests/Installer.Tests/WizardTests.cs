@@ -49,10 +49,13 @@ namespace Installer.Tests
         }
 
         [Fact]
-        public void GetPlanFromAPI_TellsWhetherTheCustomerHasACloudPlan()
+        public void GetPlan_TellsWhetherTheCustomerAskedHasACloudPlan()
         {
             Assert.True(BackupService.GetPlanFromAPI(TestServer.CRM).active);
             Assert.False(BackupService.GetPlanFromAPI(TestServer.CRM_SEM_PLANO).active);
+
+            Assert.True(BackupService.GetPlan(TestServer.CRM).size > 0);
+            Assert.Equal(0, BackupService.GetPlan(TestServer.CRM_SEM_PLANO).size);
         }
 
         [Fact]
