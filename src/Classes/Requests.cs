@@ -68,7 +68,7 @@ namespace Installer.Classes
             return request;
         }
 
-        private static String ReadBody(WebResponse response)
+        public static String ReadBody(WebResponse response)
         {
             using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
                 return reader.ReadToEnd();

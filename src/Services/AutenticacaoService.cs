@@ -8,7 +8,6 @@ using Newtonsoft.Json.Linq;
 using NLog;
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Net;
 
@@ -39,8 +38,7 @@ namespace Installer.Services
                 if (response.StatusCode == HttpStatusCode.NotFound)
                     throw new ClientNotFoundException(crm);
 
-                using (var reader = new StreamReader(response.GetResponseStream()))
-                    throw new ClientInvalidException(reader.ReadToEnd());
+                throw new ClientInvalidException(Requests.ReadBody(response));
             }
         }
 

@@ -48,8 +48,7 @@ namespace Installer.Services
 
                 if ((res != null && res.StatusCode == HttpStatusCode.NotFound)
                    || (res != null && res.StatusCode == HttpStatusCode.BadRequest))
-                    using (var reader = new StreamReader(res.GetResponseStream()))
-                        message = reader.ReadToEnd();
+                    message = Classes.Requests.ReadBody(res);
                 throw new APIComunicationException(message);
             }
             catch (Exception exec)
@@ -94,8 +93,7 @@ namespace Installer.Services
                 var message = "Serviço do Mellevia Backup não está instalado ou não está ativo.";
                 HttpWebResponse res = (HttpWebResponse)ex.Response;
                 if (res != null)
-                    using (var reader = new StreamReader(res.GetResponseStream()))
-                        message = reader.ReadToEnd();
+                    message = Classes.Requests.ReadBody(res);
                 logger.Error(ex, message);
                 return null;
             }
@@ -159,9 +157,7 @@ namespace Installer.Services
                 var response = (HttpWebResponse)webEx.Response;
                 if (response != null)
                 {
-                    string resMessage;
-                    using (var reader = new StreamReader(response.GetResponseStream()))
-                        resMessage = reader.ReadToEnd();
+                    var resMessage = Classes.Requests.ReadBody(response);
                     logger.Error($"Mellevia Backup retornou erro na chamada do restore para o banco {dbConnection.dbname} - {bkpFile}");
                     logger.Error($"{response.StatusCode} - {resMessage}");
                     logger.Error("Tente realizar o restore pela interface padrão do Mellevia Backup");

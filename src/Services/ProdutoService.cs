@@ -42,8 +42,7 @@ namespace Installer.Services
                     error += String.Format("\n{0}", response.StatusCode);
 
                     if ((Int64)response.StatusCode == 404 || (Int64)response.StatusCode == 400)
-                        using (var reader = new StreamReader(response.GetResponseStream()))
-                            error += String.Format(" - {0}", reader.ReadToEnd());
+                        error += String.Format(" - {0}", Classes.Requests.ReadBody(response));
                 }
 
                 throw new APIComunicationException(error);
@@ -84,8 +83,7 @@ namespace Installer.Services
                     error += String.Format("\n{0}", response.StatusCode);
 
                     if ((Int64)response.StatusCode == 404 || (Int64)response.StatusCode == 400)
-                        using (var reader = new StreamReader(response.GetResponseStream()))
-                            error += String.Format(" - {0}", reader.ReadToEnd());
+                        error += String.Format(" - {0}", Classes.Requests.ReadBody(response));
                 }
 
                 throw new APIComunicationException(error);
