@@ -41,7 +41,7 @@ namespace Installer.Services
                 {
                     error += String.Format("\n{0}", response.StatusCode);
 
-                    if ((Int64)response.StatusCode == 404 || (Int64)response.StatusCode == 400)
+                    if (response.StatusCode == HttpStatusCode.NotFound || response.StatusCode == HttpStatusCode.BadRequest)
                         error += String.Format(" - {0}", Classes.Requests.ReadBody(response));
                 }
 
@@ -82,7 +82,7 @@ namespace Installer.Services
                 {
                     error += String.Format("\n{0}", response.StatusCode);
 
-                    if ((Int64)response.StatusCode == 404 || (Int64)response.StatusCode == 400)
+                    if (response.StatusCode == HttpStatusCode.NotFound || response.StatusCode == HttpStatusCode.BadRequest)
                         error += String.Format(" - {0}", Classes.Requests.ReadBody(response));
                 }
 

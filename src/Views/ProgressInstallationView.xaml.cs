@@ -319,7 +319,7 @@ namespace Installer.Views
             // through its SUCESSO report below.
             TotalProdutos = produtosAInstalar.Aggregate(0, (i, a) => i += a.Members.Count);
 
-            LinhaProduto libLine = produtosAInstalar.FirstOrDefault(p => p.Name == "LIB");
+            LinhaProduto libLine = produtosAInstalar.FirstOrDefault(p => p.Name == LINHAS.LIB);
             if(libLine != null) 
             {
                 libLine.Members = libLine.Members.FindAll((p) =>

@@ -43,19 +43,19 @@ namespace Installer.Views
             ImagemLinha.BeginInit();
             switch (linha)
             {
-                case "PACK":
+                case LINHAS.PACK:
                     ImagemLinha.UriSource = new Uri("/Installer;component/Assets/img/pack.png", UriKind.Relative);
                     break;
-                case "SHOP":
+                case LINHAS.SHOP:
                     ImagemLinha.UriSource = new Uri("/Installer;component/Assets/img/shop.png", UriKind.Relative);
                     break;
-                case "ERP":
+                case LINHAS.BIMER:
                     ImagemLinha.UriSource = new Uri("/Installer;component/Assets/img/bimer.png", UriKind.Relative);
                     break;
-                case "IMMOBILE":
+                case LINHAS.IMMOBILE:
                     ImagemLinha.UriSource = new Uri("/Installer;component/Assets/img/immobile.png", UriKind.Relative);
                     break;
-                case "SPICE":
+                case LINHAS.SPICE:
                     ImagemLinha.UriSource = new Uri("/Installer;component/Assets/img/spice.png", UriKind.Relative);
                     break;
             }
