@@ -18,7 +18,7 @@ namespace Installer
             LoggerService.Init();
             LoggerService.GetLogger(this).Info("---------------------- Nova sessão do Mellevia Installer iniciada ----------------------");
 
-            ViewModel model = new ViewModels.ViewModel();
+            ViewModel model = new ViewModel();
 
             model.OnPageTitle += VM_OnPageTitle;
             model.OnCloseApplication += VM_OnCloseApplication;

@@ -45,7 +45,7 @@ namespace Installer.Services
                 var fileSizeMegabytes = fileSizeBytes / 1024.0 / 1024.0;
                 var downloadTimeSeconds = downloadTimeMs / 1000.0;
 
-                var downloadSpeed = (double)fileSizeMegabytes / (double)downloadTimeSeconds;
+                var downloadSpeed = fileSizeMegabytes / downloadTimeSeconds;
                 return $"{downloadSpeed:F} MB/s";
             }
             catch (Exception e)
@@ -57,7 +57,7 @@ namespace Installer.Services
 
         public async Task Download(List<LinhaProduto> linhas)
         {
-            foreach (     LinhaProduto linha in linhas)
+            foreach (LinhaProduto linha in linhas)
             {
                 foreach (Produto produto in linha.Members)
                 {

@@ -13,7 +13,7 @@ namespace Installer.Services
         public static void Init()
         {
             LoggingConfiguration config = new LoggingConfiguration();
-            SimpleLayout layout = "${date:format=yyyy-MM-dd HH\\:mm\\:ss} | ${level:uppercase=true} | ${logger} | ${message:withexception=true}"; ;
+            SimpleLayout layout = "${date:format=yyyy-MM-dd HH\\:mm\\:ss} | ${level:uppercase=true} | ${logger} | ${message:withexception=true}";
             FileTarget fileTarget = new FileTarget("logfile")
             {
                 FileName = LOG_FILE_PATH,

@@ -28,13 +28,12 @@ namespace Installer.Services
 
             catch (WebException e)
             {
-                var webException = e;
-                var status = (HttpWebResponse)webException.Response;
+                var status = (HttpWebResponse)e.Response;
 
                 if (status?.StatusCode == HttpStatusCode.ProxyAuthenticationRequired)
                     throw new APIProxyRequiredException("Autenticação de proxy necessária");
 
-                if(webException.Status == WebExceptionStatus.TrustFailure)
+                if(e.Status == WebExceptionStatus.TrustFailure)
                     throw new APIProxyRequiredException("Autenticação de proxy inválida");
 
                 logger.Error(e, "Erro ao consultar as configurações publicadas na Amazon.");

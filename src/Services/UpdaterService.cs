@@ -4,7 +4,6 @@ using Installer.Exceptions;
 using Newtonsoft.Json;
 using NLog;
 using System;
-using System.Net.Http;
 using System.Threading.Tasks;
 
 namespace Installer.Services
@@ -17,11 +16,8 @@ namespace Installer.Services
         {
             try
             {
-                using (HttpClient client = new HttpClient())
-                {
-                    var result = await Requests.PostAsync("http://127.0.0.1:8766/json-webscript/statusupdater", "");
-                    return JsonConvert.DeserializeObject<UpdaterStatus>(result);
-                }
+                var result = await Requests.PostAsync("http://127.0.0.1:8766/json-webscript/statusupdater", "");
+                return JsonConvert.DeserializeObject<UpdaterStatus>(result);
             }
             catch(Exception e)
             {

@@ -174,7 +174,7 @@ namespace Installer.Views
                         Minimum = 0,
                         Maximum = 100,
                         Value = percentProgress,
-                        Margin = new System.Windows.Thickness(5),
+                        Margin = new Thickness(5),
                         Width = 200,
                     };
 
@@ -241,7 +241,7 @@ namespace Installer.Views
                         Minimum = 0,
                         Maximum = 100,
                         Value = percentProgress,
-                        Margin = new System.Windows.Thickness(5),
+                        Margin = new Thickness(5),
                         Width = 200,
                     };
 
@@ -317,7 +317,7 @@ namespace Installer.Views
             // The total counts every member before the library packs are filtered, so two lines of
             // 3 and 2 members give 5 even if a pack is skipped; the skipped pack reaches the total
             // through its SUCESSO report below.
-            TotalProdutos = produtosAInstalar.Aggregate(0, (i, a) => i += a.Members.Count);
+            TotalProdutos = produtosAInstalar.Aggregate(0, (i, a) => i + a.Members.Count);
 
             LinhaProduto libLine = produtosAInstalar.FirstOrDefault(p => p.Name == LINHAS.LIB);
             if(libLine != null) 
@@ -407,8 +407,7 @@ namespace Installer.Views
                     // Installing a default base makes CheckFinish ask the user to confirm the
                     // default database credentials before it completes.
                     IsNecessaryConfirmCredentials = true;
-                    string defaultDatabaseEXE = await downloadService.DownloadDefaultDatabase(OnChangeStatusPostgreSQL);
-                    defaultDatabaseExe = defaultDatabaseEXE;
+                    defaultDatabaseExe = await downloadService.DownloadDefaultDatabase(OnChangeStatusPostgreSQL);
                 }
 
                 // Postgres is installed before the default bases, which are installed into it.

@@ -44,7 +44,7 @@ namespace Installer.Views
             {
                 // The settings request doubles as the connectivity probe. Any successful fetch
                 // counts as online, and the returned settings are not used here.
-                var settings = SettingsService.GetSettings();
+                SettingsService.GetSettings();
 
                 return true;
             }
@@ -244,7 +244,7 @@ namespace Installer.Views
 
             // Any character outside 0-9 rejects the whole string, so a pasted value with a mask or
             // spaces is refused rather than cleaned.
-            Regex regex = new System.Text.RegularExpressions.Regex("[^0-9]+");
+            Regex regex = new Regex("[^0-9]+");
             if (regex.IsMatch(crm))
                 return false;
 
@@ -276,7 +276,7 @@ namespace Installer.Views
 
         private bool IsValidCPFCNPJ(string text)
         {
-            Regex regex = new System.Text.RegularExpressions.Regex("[^0-9]+");
+            Regex regex = new Regex("[^0-9]+");
             var textoSemMascara = regex.Replace(text, "");
             if (string.IsNullOrEmpty(textoSemMascara))
                 return false;
@@ -308,7 +308,7 @@ namespace Installer.Views
 
         private void inputCPFCNPJ_TextChanged(object sender, TextChangedEventArgs e)
         {
-            Regex regex = new System.Text.RegularExpressions.Regex("[^0-9]+");            
+            Regex regex = new Regex("[^0-9]+");            
             var text = inputCPFCNPJ.Text;            
             // Assigning Text raises TextChanged again. The second pass finds only digits and
             // leaves the text unchanged, so this does not loop.
