@@ -17,15 +17,15 @@ namespace Installer.Services
             var View64Or32 = (Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32);
 
             RegistryKey LM = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, View64Or32);
-            RegistryKey atualizacao = LM.OpenSubKey(keyPath, writable);
+            RegistryKey chave = LM.OpenSubKey(keyPath, writable);
 
-            if (atualizacao == null && forceCreate)
+            if (chave == null && forceCreate)
             {
                 LM.CreateSubKey(keyPath)?.Dispose();
-                atualizacao = LM.OpenSubKey(keyPath, writable);
+                chave = LM.OpenSubKey(keyPath, writable);
             }
 
-            return atualizacao;
+            return chave;
         }
 
         private static string GetEnvMode()
